@@ -1,0 +1,10 @@
+using System;
+
+namespace valvalio
+{
+    public class PrintQueueNotFoundException: Exception
+    {
+        public PrintQueueNotFoundException()
+        { }
+    }
+}
