@@ -803,21 +803,25 @@ namespace valvalio
         {
             if (delgt == null) return "";
 
-            if (delgt.Target is Control)
+            // The last handler's target: Mono gives a combined delegate's Target as null.
+            Delegate[] handlers = delgt.GetInvocationList();
+            Object target = handlers[handlers.Length - 1].Target;
+
+            if (target is Control)
             {
-                if (((Control)delgt.Target).InvokeRequired)
+                if (((Control)target).InvokeRequired)
                 {
-                    return ((Control)delgt.Target).Invoke(delgt, new object[] { sender, e });
+                    return ((Control)target).Invoke(delgt, new object[] { sender, e });
                 }
             }
 
-            return delgt.Method.Invoke(delgt.Target, new object[] { sender, e });
+            return delgt.Method.Invoke(target, new object[] { sender, e });
         }
         #endregion
 
         #region Thread
 
-        public static Thread BackgroundThreadStart(ThreadStart ts)
+        public static Thread BackgroundThreadStart(this ThreadStart ts)
         {
             Thread trd = new Thread(ts);
             trd.IsBackground = true;
@@ -825,7 +829,7 @@ namespace valvalio
             return trd;
         }
 
-        public static Thread BackgroundThreadStart(ParameterizedThreadStart pts, object state)
+        public static Thread BackgroundThreadStart(this ParameterizedThreadStart pts, object state)
         {
             Thread trd = new Thread(pts);
             trd.IsBackground = true;
