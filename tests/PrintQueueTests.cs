@@ -47,8 +47,9 @@ namespace valvalio.Tests
             WaitForStatus("New version has been released.");
 
             Assert.Equal(Color.Green, StatusColor);
-            WaitFor(() => OnUi(() => Application.OpenForms.Count) == 2);
-            OnUi(() => { Application.OpenForms.Cast<Form>().Last().Close(); return 0; });
+            Form box = null;
+            WaitFor(() => (box = OnUi(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Message"))) != null);
+            OnUi(() => { box.Close(); return 0; });
         }
 
         [Fact]
