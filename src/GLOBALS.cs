@@ -52,7 +52,7 @@ namespace valvalio
         public const String HELP_LINKLABEL_LINK = "mailto:helpdesk@campus.example";
 
         //Link
-        public const String LINK_PRINT_QUEUE_ROOT = "http://apps.campus.example/pqueue/printers/api/";
+        public const String LINK_PRINT_QUEUE_ROOT = "https://apps.campus.example/pqueue/printers/api/";
         public const String LINK_PRINT_QUEUE_SATELLITE = "satellite";
         public const String LINK_PRINT_QUEUE_BARN = "barn";
         public const String LINK_VERSION = "version";

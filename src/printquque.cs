@@ -65,7 +65,7 @@ namespace valvalio
             string address = "";
 
             bool connected = Connection.Get(
-                "http://printsvc.example/pqueue/printers/api/version",
+                "https://printsvc.example/pqueue/printers/api/version",
                 ref address
             );
 
@@ -146,7 +146,7 @@ namespace valvalio
 
                 if (result == DialogResult.OK)
                 {
-                    System.Diagnostics.Process.Start("http://printsvc.example/pqueue/Print%20Queue%20Utility.exe");
+                    System.Diagnostics.Process.Start("https://printsvc.example/pqueue/Print%20Queue%20Utility.exe");
                 }
             }
             else
