@@ -212,7 +212,9 @@ namespace valvalio
                 }
             }
 
-            this.AddPrinter(printer);
+            if (!this.AddPrinter(printer)) {
+                errorcode = 53;
+            }
             var pqevent = new PrinterConnectedEventArgs(printer, errorcode);
             if (pqevent.Success && default_printer_name != null) {
                 this.SetDefaultPrinter(default_printer_name);

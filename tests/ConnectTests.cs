@@ -45,6 +45,20 @@ namespace valvalio.Tests
         }
 
         [Fact]
+        public void QueueThatTheSpoolerRefusesIsReportedNotFound()
+        {
+            Serve("barn", "[{\"Caption\": \"prn-barn\\\\B101-Colour\", \"Location\": \"Barn, room 101\", \"ServerName\": \"prn-barn.corp.example\", \"ShareName\": \"B101-Colour\"}]");
+            Start();
+            WaitForStatus("Ready !");
+
+            Menu("cms_printermenu_connectprinter_Click", "B101-Colour");
+            Answer("jdoe", "Printer-2026", "btn_ok");
+            WaitForStatus(@"Print Queue prn-barn.corp.example\b101-colour Not Found.");
+
+            Assert.Equal("", StateFile("printers.txt"));
+        }
+
+        [Fact]
         public void CancelOrEmptyUserNameSavesAndConnectsNothing()
         {
             Start();
