@@ -35,6 +35,7 @@ namespace valvalio
         private List<Printer> printers_satellite = new List<Printer>();
         private String default_printer_name = "";
         private bool default_short_server_name = false;
+        private Thread server_check;
 
         public PrinterManager() {
             PrinterLoaded += (o, e) => {
@@ -121,11 +122,12 @@ namespace valvalio
         }
 
         private void SearchPrinter(Func<ManagementObject, Boolean> predicate, Action<ManagementObject> callback) {
-            var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer");
-            ManagementObjectCollection objectCollection = searcher.Get();
-            foreach (ManagementObject currentObject in objectCollection) {
-                if (predicate.Invoke(currentObject)) {
-                    callback.Invoke(currentObject);
+            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Printer"))
+            using (ManagementObjectCollection objectCollection = searcher.Get()) {
+                foreach (ManagementObject currentObject in objectCollection) {
+                    if (predicate.Invoke(currentObject)) {
+                        callback.Invoke(currentObject);
+                    }
                 }
             }
         }
@@ -173,6 +175,9 @@ namespace valvalio
             UserCredential user = (UserCredential) args[1];
             PrinterConnecting.CrossInvoke(this, new PrinterConnectingEventArgs(printer));
             int errorcode = -1;
+            if (server_check != null) {
+                server_check.Join();
+            }
 
             if (!GLOBALS.LOCAL_DOMAIN)
             {
@@ -301,7 +306,7 @@ namespace valvalio
 
             if (printers_all.Count > 0)
             {
-                new ParameterizedThreadStart(CheckServer).BackgroundThreadStart(printers_all[0]);
+                server_check = new ParameterizedThreadStart(CheckServer).BackgroundThreadStart(printers_all[0]);
             }
 
             PrinterLoaded.CrossInvoke(this, new PrinterLoadedEventArgs(true));

@@ -39,6 +39,7 @@ namespace valvalio
         public Form1()
         {
             InitializeComponent();
+            CreateHandle();
 
             if (GLOBALS.CHECK_UPDATE)
             {
@@ -473,17 +474,18 @@ namespace valvalio
 
         private bool PromptForCredential(string target, string message)
         {
-            CredentialDialog credOK = new CredentialDialog(
+            using (CredentialDialog credOK = new CredentialDialog(
                 new saveCredentialDelegate(Cred.AddDomainUserCredential)
-            );
-
-            credOK.TopMost = true;
-            credOK.SetTarget(target);
-            credOK.SetMessage(message);
-            credOK.StartPosition = FormStartPosition.CenterParent;
-            credOK.ShowDialog();
-            credential = credOK.userCredential;
-            return credOK.Isset();
+            ))
+            {
+                credOK.TopMost = true;
+                credOK.SetTarget(target);
+                credOK.SetMessage(message);
+                credOK.StartPosition = FormStartPosition.CenterParent;
+                credOK.ShowDialog();
+                credential = credOK.userCredential;
+                return credOK.Isset();
+            }
         }
 
         private void StartConnectPrintQueue(Printer printer)

@@ -79,7 +79,7 @@ namespace valvalio.Tests
             var shown = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
-                form = new StartedForm();
+                form = new Form1();
                 form.Shown += (s, e) => shown.Set();
                 Application.Run(form);
             });
@@ -159,20 +159,6 @@ namespace valvalio.Tests
                 Field<Button>(dialog, button).PerformClick();
             });
             WaitFor(() => OnUi(() => !Application.OpenForms.OfType<CredentialDialog>().Any()));
-        }
-
-        /// <summary>
-        /// Form1 whose handle exists before its constructor starts the version check, as when the
-        /// program starts: there the check's first request outlasts the handle's creation, here the
-        /// warmed-up requests do not, and events raised before it reach only their last handler.
-        /// </summary>
-        private class StartedForm : Form1
-        {
-            protected override void OnTextChanged(EventArgs e)
-            {
-                IntPtr handle = Handle;
-                base.OnTextChanged(e);
-            }
         }
 
         public void Dispose()
