@@ -20,7 +20,7 @@ import functools, http.server, ssl, sys
 context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
 context.load_cert_chain(sys.argv[1], sys.argv[2])
 server = http.server.ThreadingHTTPServer(("127.0.0.1", 443), functools.partial(http.server.SimpleHTTPRequestHandler, directory=sys.argv[3]))
-server.socket = context.wrap_socket(server.socket, server_side=True)
+server.socket = context.wrap_socket(server.socket, server_side=True, do_handshake_on_connect=False)
 server.serve_forever()' "$cert" "$key" "$here/service" > /dev/null 2>&1 &
   for _ in $(seq 50); do
     (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null && break
