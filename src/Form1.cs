@@ -114,7 +114,7 @@ namespace valvalio
         private void Form1_VersionChecking(object sender, EventArgs e)
         {
             SetStatus(
-                "Checking Application Version.."
+                GLOBALS.STATUS_CHECKING_VERSION
             );
         }
 
@@ -122,21 +122,21 @@ namespace valvalio
         {
             if (!e.DotNetVersionCompatibility)
             {
-                SetStatus("This Version is not compatible to your operating system.", Color.Red);
+                SetStatus(GLOBALS.STATUS_NOT_COMPATIBLE, Color.Red);
 
                 return;
             }
 
             if (!e.NetworkConnected)
             {
-                SetStatus("No network connection!!", Color.Red);
+                SetStatus(GLOBALS.STATUS_NO_NETWORK_CONNECTION, Color.Red);
 
                 return;
             }
 
             if (e.NewVersion)
             {
-                SetStatus("New version has been released.", Color.Green);
+                SetStatus(GLOBALS.STATUS_NEW_VERSION_RELEASED, Color.Green);
 
                 DialogResult result = MessageBox.Show(
                     "New version has been released.\nClick OK to download the new version.",
@@ -152,7 +152,7 @@ namespace valvalio
             }
             else
             {
-                SetStatus("Initializing Application...");
+                SetStatus(GLOBALS.STATUS_INIT_APPLICATION);
                 InitializePrinterManager();
             }
         }
@@ -167,7 +167,7 @@ namespace valvalio
 
         public void loadLocationsTabControl()
         {
-            string[] locations = new string[] { "All", "Barn", "Satellite", "Octopus", "Help" };
+            string[] locations = new string[] { GLOBALS.PRINTERS_ALL, GLOBALS.PRINTERS_BARN, GLOBALS.PRINTERS_SATELLITE, GLOBALS.PRINTERS_OCTOPUS, GLOBALS.PRINTERS_HELP };
             tc_locations = new TabControl()
             {
                 Location = new Point(0, 0),
@@ -185,11 +185,11 @@ namespace valvalio
 
             this.Controls.Add(tc_locations);
 
-            TabPage tp = tc_locations.TabPages[Array.IndexOf(locations, "Octopus")];
+            TabPage tp = tc_locations.TabPages[Array.IndexOf(locations, GLOBALS.PRINTERS_OCTOPUS)];
             {
                 Label lb = new Label()
                 {
-                    Text = "Please refer to the following installation guide to connect the Octopus printer",
+                    Text = GLOBALS.OCTOPUS_LABEL,
                     AutoSize = true,
                     Location = new Point(0, 15)
                 };
@@ -207,7 +207,7 @@ namespace valvalio
                 tp.Controls.Add(ll);
             }
 
-            tp = tc_locations.TabPages[Array.IndexOf(locations, "Help")];
+            tp = tc_locations.TabPages[Array.IndexOf(locations, GLOBALS.PRINTERS_HELP)];
 
             {
                 Label lb = new Label()
@@ -256,7 +256,7 @@ namespace valvalio
 
         private void pmanager_PrinterLoading(object sender, EventArgs e)
         {
-            SetStatus("Retrieving Print Queue List..");
+            SetStatus(GLOBALS.STATUS_LOADING_PRINTER);
         }
 
         private void pmanager_PrinterLoaded(object sender, PrinterLoadedEventArgs e)
@@ -267,7 +267,7 @@ namespace valvalio
             }
             else
             {
-                SetStatus("No Print Queue List Available..", Color.Red);
+                SetStatus(GLOBALS.STATUS_NO_PRINT_QUEUE_AVAILABLE, Color.Red);
             }
         }
 
@@ -286,7 +286,7 @@ namespace valvalio
                         statusbar.Invoke((MethodInvoker)delegate
                         {
                             SetStatus(
-                                String.Format("Print Queue {0} Connected.", e.Printer.Queue),
+                                String.Format(GLOBALS.PQ_CONNECT_SUCCESS, e.Printer.Queue),
                                 Color.Green
                             );
                         });
@@ -297,7 +297,7 @@ namespace valvalio
                         statusbar.Invoke((MethodInvoker)delegate
                         {
                             SetStatus(
-                                String.Format("Print Queue {0} Connection Failed.", e.Printer.Queue),
+                                String.Format(GLOBALS.PQ_CONNECT_FAIL, e.Printer.Queue),
                                 Color.Red
                             );
                         });
@@ -334,10 +334,10 @@ namespace valvalio
                         messageError = "The system cannot find the print queue.";
                         break;
                     case 53:
-                        messageError = String.Format("Print Queue {0} Not Found.", e.Printer.Queue);
+                        messageError = String.Format(GLOBALS.PQ_CONNECT_ERROR_53, e.Printer.Queue);
                         break;
                     case 1223:
-                        messageError = "User credential is not correct.";
+                        messageError = GLOBALS.PQ_CONNECT_ERROR_1223;
                         Cred.RemoveDomainUserCredential(e.Printer.Target);
                         break;
                     default:
@@ -354,7 +354,7 @@ namespace valvalio
         private void pmanager_PrinterConnecting(object sender, PrinterConnectingEventArgs e)
         {
             SetStatus(
-                String.Format("Connecting Print Queue {0}, please wait...", e.Printer.Queue)
+                String.Format(GLOBALS.STATUS_CONNECTING_PRINT_QUEUE, e.Printer.Queue)
             );
 
             lv_printers.Enabled = false;
@@ -363,7 +363,7 @@ namespace valvalio
         private void pmanager_PrinterDisconnecting(object sender, PrinterDisconnectingEventArgs e)
         {
             SetStatus(
-                String.Format("Disconnecting Print Queue {0}", e.Printer.Queue)
+                String.Format(GLOBALS.STATUS_DISCONNECTING_PRINT_QUEUE, e.Printer.Queue)
             );
 
             lv_printers.Enabled = false;
@@ -372,7 +372,7 @@ namespace valvalio
         private void pmanager_PrinterDisconnected(object sender, PrinterDisconnectedEventArgs e)
         {
             SetStatus(
-                String.Format("Disconnected Print Queue {0}", e.Printer.Queue),
+                String.Format(GLOBALS.STATUS_DISCONNECTED_PRINT_QUEUE, e.Printer.Queue),
                 Color.Green
             );
 
@@ -383,14 +383,14 @@ namespace valvalio
 
         private void pmanager_PrinterLocalConnectionChecking(object sender, EventArgs e)
         {
-            SetStatus("Checking Printer Connection...");
+            SetStatus(GLOBALS.CHECKING_PRINTER_CONNECTION);
 
             lv_printers.Enabled = false;
         }
 
         private void pmanager_PrinterLocalConnectionChecked(object sender, EventArgs e)
         {
-            SetStatus("Ready !");
+            SetStatus(GLOBALS.STATUS_READY);
             lv_printers.Enabled = true;
             ReloadPrinterListViewItemBackColor();
         }
@@ -445,8 +445,8 @@ namespace valvalio
             {
                 readCredentialSuccess = PromptForCredential(
                 printer.Target,
-                "Please enter your BELNOVIK login and password");
-                SetStatus("Ready !");
+                GLOBALS.CRED_DIALOG_ADD_CRED);
+                SetStatus(GLOBALS.STATUS_READY);
             }
 
             return readCredentialSuccess;

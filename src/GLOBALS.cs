@@ -18,7 +18,7 @@ namespace valvalio
         public const String PRINTERS_HELP = "Help";
 
         public static bool CHECK_UPDATE = true;
-        public static bool LOCAL_DOMAIN = Environment.UserDomainName == "SELVILIA";
+        public static bool LOCAL_DOMAIN = Environment.UserDomainName == DOMAIN_NAME;
         public static String VERSION = Application.ProductVersion.Replace(".", "");
 
         public const String CRED_DIALOG_ADD_CRED = "Please enter your BELNOVIK login and password";

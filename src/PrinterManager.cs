@@ -53,7 +53,7 @@ namespace valvalio
             Printer printer = (Printer)obj;
             using (Ping pingSender = new Ping()) {
                 try {
-                    PingReply reply = pingSender.Send(printer.SubDomain + ".campus.example");
+                    PingReply reply = pingSender.Send(printer.SubDomain + GLOBALS.DOMAIN_DC);
                     if (reply.Status != IPStatus.Success) {
                         default_short_server_name = true;
                         return;
