@@ -63,11 +63,11 @@ namespace valvalio
                 new EventArgs()
             );
 
-            string address = "";
+            string version = "";
 
             bool connected = Connection.Get(
                 "https://printsvc.example/pqueue/printers/api/version",
-                ref address
+                ref version
             );
 
             if (!connected)
@@ -85,7 +85,7 @@ namespace valvalio
                 return;
             }
 
-            if (address.IndexOf(GLOBALS.VERSION) < 0)
+            if (version.IndexOf(GLOBALS.VERSION) < 0)
             {
                 CustomExtension.CrossInvoke(
                     VersionChecked,
@@ -176,11 +176,9 @@ namespace valvalio
 
             tc_locations.SelectedIndexChanged += tc_locations_SelectedIndexChanged;
 
-            TabPage tmp;
             foreach (string location in locations)
             {
-                tmp = new TabPage(location);
-                tc_locations.TabPages.Add(tmp);
+                tc_locations.TabPages.Add(new TabPage(location));
             }
 
             this.Controls.Add(tc_locations);
@@ -474,17 +472,17 @@ namespace valvalio
 
         private bool PromptForCredential(string target, string message)
         {
-            using (CredentialDialog credOK = new CredentialDialog(
+            using (CredentialDialog credentialDialog = new CredentialDialog(
                 new saveCredentialDelegate(Cred.AddDomainUserCredential)
             ))
             {
-                credOK.TopMost = true;
-                credOK.SetTarget(target);
-                credOK.SetMessage(message);
-                credOK.StartPosition = FormStartPosition.CenterParent;
-                credOK.ShowDialog();
-                credential = credOK.userCredential;
-                return credOK.Isset();
+                credentialDialog.TopMost = true;
+                credentialDialog.SetTarget(target);
+                credentialDialog.SetMessage(message);
+                credentialDialog.StartPosition = FormStartPosition.CenterParent;
+                credentialDialog.ShowDialog();
+                credential = credentialDialog.userCredential;
+                return credentialDialog.Isset();
             }
         }
 
@@ -603,9 +601,7 @@ namespace valvalio
             {
                 if (lv_printers.FocusedItem.Bounds.Contains(e.Location))
                 {
-                    Point p = e.Location;
-
-                    cms_printermenu.Show(tc_locations.TabPages[0], p);
+                    cms_printermenu.Show(tc_locations.TabPages[0], e.Location);
 
                     ListViewItem lvi = lv_printers.GetItemAt(e.X, e.Y);
 

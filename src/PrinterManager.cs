@@ -77,9 +77,9 @@ namespace valvalio
                 SearchPrinter ((ManagementObject currentObject) => {
                     return true;
                 }, (ManagementObject currentObject) => {
-                    Printer c = printers_all.Find(p => p.Equals(currentObject));
-                    if (c != null)
-                        c.Connected();
+                    Printer printer = printers_all.Find(p => p.Equals(currentObject));
+                    if (printer != null)
+                        printer.Connected();
  
                 });
             } catch (ManagementException e) { }
@@ -160,11 +160,11 @@ namespace valvalio
             SearchPrinter((ManagementObject currentObject) => {
                 return p.EqualsNetwork(currentObject) && ((Convert.ToInt32(currentObject["PrinterState"]) >> 25) & 1) == 1;
             }, (ManagementObject currentObject) => {
-                Printer _p = printers_all.Find(p2 => p2.Equals(currentObject));
+                Printer offlinePrinter = printers_all.Find(p2 => p2.Equals(currentObject));
                 currentObject.Delete();
                 p.Disconnected();
                 int timeout = 0;
-                while (!AddPrinter(_p) && ++timeout < 20) {
+                while (!AddPrinter(offlinePrinter) && ++timeout < 20) {
                     Thread.Sleep(1000);
                 }
             });
