@@ -412,19 +412,19 @@ namespace valvalio
         {
             lv_printers.Items.Clear();
 
-            ListViewItem tmp;
+            ListViewItem lvi;
 
             foreach (Printer printer in printers)
             {
-                tmp = new ListViewItem(new String[]
+                lvi = new ListViewItem(new String[]
                 {
                     printer.ShortCaption,
                     printer.Location
                 });
 
-                tmp.Tag = printer;
+                lvi.Tag = printer;
 
-                lv_printers.Items.Add(tmp);
+                lv_printers.Items.Add(lvi);
             }
         }
 
